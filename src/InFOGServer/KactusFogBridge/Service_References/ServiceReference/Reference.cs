@@ -18,6 +18,7 @@ namespace KactusFogBridge.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmInFogWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmInFogWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmInFogWCF/AS_GetParams", ReplyAction="http://kactus/IKNmInFogWCF/AS_GetParamsResponse")]
