@@ -133,7 +133,7 @@ namespace FogServer
                     escritor.WriteEndElement();
                 }));
             }
-            catch (TargetInvocationException ex) when (ex.InnerException is FaultException)
+            catch (TargetInvocationException ex)
             {
                 respuesta = Message.CreateMessage(version, new FaultCode("Sender"), ex.InnerException.Message, "http://www.w3.org/2005/08/addressing/soap/fault");
             }
