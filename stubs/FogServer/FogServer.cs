@@ -105,6 +105,10 @@ namespace FogServer
             catch (ObjectDisposedException)
             {
             }
+            finally
+            {
+                lock (conexiones) conexiones.Remove(cliente);
+            }
         }
 
         private Message Responder(FogSession sesion, Message pedido, MessageVersion version)
