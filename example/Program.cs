@@ -17,7 +17,7 @@ class Program
         gateway.Set_Appserver(args[0], args[1]);
         int login = gateway.ProgramLogin(new object[] { args[2], args[3] }, out object datos, out string error);
         Console.WriteLine("ProgramLogin: {0} {1} {2}", login, Mostrar(datos), error);
-        if (login == 1 || !string.IsNullOrEmpty(error))
+        if (login == 1)
             return 1;
         Console.WriteLine("AS_GetProviderNames: " + Mostrar(gateway.AS_GetProviderNames()));
         object ownerData = null;

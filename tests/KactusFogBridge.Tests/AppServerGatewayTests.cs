@@ -55,6 +55,11 @@ namespace KactusFogBridge.Tests
             Assert.Equal(0, gateway.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
             Assert.Equal(new object[] { "ana" }, (object[])datos);
             Assert.Equal("", error);
+
+            servidor.Stop();
+            gateway.Set_Appserver("127.0.0.1:" + puerto, "KNmInFogWCF");
+            Assert.Equal(1, gateway.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
+            Assert.Contains("Connection refused", error);
         }
 
         [Fact]
@@ -198,6 +203,9 @@ namespace KactusFogBridge.Tests
             object parametros = DBNull.Value;
             Assert.Equal(new object[] { "Pérez" }, (object[])Registros("dspEmpleados", ref parametros, out int recsOut));
             Assert.Equal(1, gateway.Generic(new object[] { "a" }, out object datos));
+
+            servidor.Stop();
+            Assert.Contains("Connection refused", Assert.Throws<COMException>(() => Registros("dspEmpleados", ref parametros, out recsOut)).Message);
         }
     }
 }
