@@ -1,15 +1,19 @@
 // Stand-in for the Kactus application server behind IKNmInFogWCF (a whole host program whose providers run on
-// the Kactus database; not rebuilt here). It speaks net.tcp (NetTcpBinding, SecurityMode.None) on 127.0.0.1,
-// keeps each provider's rows and params in memory and prints one line for each call.
+// the Kactus database; not rebuilt here). It speaks net.tcp (NetTcpBinding, SecurityMode.Transport: TLS with its own
+// certificate for localhost, refusing a session without it) on 127.0.0.1, keeps each provider's rows and params in
+// memory and prints one line for each call.
 // Start: dotnet run --project stubs/FogServer -- PORT PROVIDER...
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
@@ -21,6 +25,7 @@ namespace FogServer
     public class FogListener
     {
         private const string Ns = "http://kactus";
+        private const string Sujeto = "CN=localhost, O=FogServer stand-in";
         internal readonly Dictionary<string, List<object>> Filas = new Dictionary<string, List<object>>();
         internal readonly Dictionary<string, object> Parametros = new Dictionary<string, object>();
         private readonly List<TcpClient> conexiones = new List<TcpClient>();
@@ -66,7 +71,7 @@ namespace FogServer
             }
         }
 
-        // Una conexión es una sesión: registros de framing de .NET y mensajes con el codificador binario de sesión.
+        // Una conexión es una sesión: registros de framing de .NET, paso a TLS y mensajes con el codificador binario de sesión.
         private void Atender(TcpClient cliente)
         {
             MessageEncoder encoder = new BinaryMessageEncodingBindingElement().CreateMessageEncoderFactory().CreateSessionEncoder();
@@ -85,7 +90,18 @@ namespace FogServer
                             case 0x00: lector.ReadBytes(2); break;
                             case 0x01: case 0x03: lector.ReadByte(); break;
                             case 0x02: lector.ReadString(); break;
-                            case 0x0C: red.WriteByte(0x0B); break;
+                            case 0x0C:
+                                if (!(red is SslStream)) return;
+                                red.WriteByte(0x0B);
+                                break;
+                            case 0x09:
+                                lector.ReadString();
+                                red.WriteByte(0x0A);
+                                SslStream tls = new SslStream(red);
+                                tls.AuthenticateAsServer(Certificado());
+                                red = tls;
+                                lector = new BinaryReader(red);
+                                break;
                             case 0x06:
                                 Message pedido = encoder.ReadMessage(new ArraySegment<byte>(lector.ReadBytes(lector.Read7BitEncodedInt())), buffers);
                                 ArraySegment<byte> respuesta = encoder.WriteMessage(Responder(sesion, pedido, encoder.MessageVersion), int.MaxValue, buffers);
@@ -146,6 +162,29 @@ namespace FogServer
             return respuesta;
         }
 
+        // Certificado propio para localhost, guardado y marcado como de confianza en los almacenes del usuario la primera vez.
+        private static X509Certificate2 Certificado()
+        {
+            using (X509Store propios = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            using (X509Store raiz = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                propios.Open(OpenFlags.ReadWrite);
+                raiz.Open(OpenFlags.ReadWrite);
+                X509Certificate2 certificado = propios.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, Sujeto, true).FirstOrDefault();
+                if (certificado == null)
+                {
+                    CertificateRequest pedido = new CertificateRequest(Sujeto, RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                    SubjectAlternativeNameBuilder nombres = new SubjectAlternativeNameBuilder();
+                    nombres.AddDnsName("localhost");
+                    pedido.CertificateExtensions.Add(nombres.Build());
+                    certificado = pedido.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(5));
+                    propios.Add(certificado);
+                    raiz.Add(certificado);
+                }
+                return certificado;
+            }
+        }
+
         private static DataContractSerializer Serializador(Type tipo, string nombre)
         {
             return new DataContractSerializer(tipo.IsByRef ? tipo.GetElementType() : tipo, nombre, Ns, new[] { typeof(object[]) });
@@ -174,7 +213,7 @@ namespace FogServer
         public static void Main(string[] args)
         {
             int port = new FogListener(args.Skip(1).ToArray()).Start(int.Parse(args[0]));
-            Console.WriteLine("Servidor de aplicaciones (stand-in) en net.tcp://127.0.0.1:{0}/ con {1}", port, string.Join(", ", args.Skip(1)));
+            Console.WriteLine("Servidor de aplicaciones (stand-in) en net.tcp://localhost:{0}/ con {1}", port, string.Join(", ", args.Skip(1)));
             Thread.Sleep(Timeout.Infinite);
         }
     }

@@ -17,7 +17,7 @@ namespace KactusFogBridge.Tests
         public AppServerGatewayTests()
         {
             puerto = servidor.Start(0);
-            gateway.Set_Appserver("127.0.0.1:" + puerto, "KNmInFogWCF");
+            gateway.Set_Appserver("localhost:" + puerto, "KNmInFogWCF");
         }
 
         public void Dispose()
@@ -57,7 +57,7 @@ namespace KactusFogBridge.Tests
             Assert.Equal("", error);
 
             servidor.Stop();
-            gateway.Set_Appserver("127.0.0.1:" + puerto, "KNmInFogWCF");
+            gateway.Set_Appserver("localhost:" + puerto, "KNmInFogWCF");
             Assert.Equal(1, gateway.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
             Assert.Contains("Connection refused", error);
         }
