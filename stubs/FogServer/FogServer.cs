@@ -30,6 +30,7 @@ namespace FogServer
         internal readonly Dictionary<string, object> Parametros = new Dictionary<string, object>();
         private readonly List<TcpClient> conexiones = new List<TcpClient>();
         private TcpListener listener;
+        private X509Certificate2 certificado;
 
         public FogListener(params string[] proveedores)
         {
@@ -39,6 +40,7 @@ namespace FogServer
 
         public int Start(int port)
         {
+            certificado = Certificado();
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             TcpListener escucha = listener;
@@ -98,7 +100,7 @@ namespace FogServer
                                 lector.ReadString();
                                 red.WriteByte(0x0A);
                                 SslStream tls = new SslStream(red);
-                                tls.AuthenticateAsServer(Certificado());
+                                tls.AuthenticateAsServer(certificado);
                                 red = tls;
                                 lector = new BinaryReader(red);
                                 break;
