@@ -12,6 +12,7 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Security.Authentication;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
@@ -121,6 +122,9 @@ namespace FogServer
             {
             }
             catch (ObjectDisposedException)
+            {
+            }
+            catch (AuthenticationException)
             {
             }
             finally
