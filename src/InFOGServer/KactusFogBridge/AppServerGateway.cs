@@ -16,8 +16,8 @@ namespace KactusFogBridge
     
         private object g_data_in, g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -220,7 +220,7 @@ namespace KactusFogBridge
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -231,12 +231,12 @@ namespace KactusFogBridge
         {
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
 
-            com = new KactusDiscovery.ServiceWrapper<KactusFogBridge.ServiceReference.IFogService>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KactusFogBridge.ServiceReference.IFogService>(servidor, servicio).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
