@@ -32,7 +32,7 @@ namespace KactusFogBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -68,7 +68,7 @@ namespace KactusFogBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref varParams, ref OwnerData);
@@ -104,7 +104,7 @@ namespace KactusFogBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, varData);
@@ -129,7 +129,7 @@ namespace KactusFogBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -154,14 +154,14 @@ namespace KactusFogBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message); ;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -179,7 +179,7 @@ namespace KactusFogBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -445,7 +445,7 @@ namespace KactusFogBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e1)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] data_in = (object[])pDataIN;
@@ -454,7 +454,7 @@ namespace KactusFogBridge
                 pDataOUT = data_out;
                 return resultado;
             }
-            catch (TimeoutException e2)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object[] data_in = (object[])pDataIN;
