@@ -57,7 +57,7 @@ namespace KactusFogBridge
             if (CommandText == null) CommandText = "";
 
             if (Params is DBNull) Params = "";
-            object[] varParams = Params is object[] && !(Params is DBNull) ? (object[])Params : new object[1] { Params };
+            object[] varParams = Params is object[] ? (object[])Params : new object[1] { Params };
             try
             {
                 resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref varParams, ref OwnerData);
@@ -90,7 +90,7 @@ namespace KactusFogBridge
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] varData = null;
+            object[] varData;
             if (!(Data is DBNull))
                 varData = (object[])Data;
             else
@@ -274,7 +274,7 @@ namespace KactusFogBridge
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] data_in = null;
+            object[] data_in;
             if (pDataIN is DBNull)
                 data_in = new object[1] { "" };
             else
@@ -385,8 +385,7 @@ namespace KactusFogBridge
             try
             {
                 object[] data_in = (object[])pDataIN;
-                int resultado = com.GenerarRMT(data_in);
-                return resultado;
+                return com.GenerarRMT(data_in);
             }
             catch (FaultException ex)
             {
